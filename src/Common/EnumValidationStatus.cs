@@ -1,0 +1,9 @@
+using System;
+
+namespace CYVIVEX.Licensing.Common
+{
+	public enum EnumValidationStatus
+	{
+		None
+	}
+}
