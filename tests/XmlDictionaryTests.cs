@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+
+using CYVIVEX.Licensing.Common;
+using Xunit;
+
+namespace CYVIVEX.Licensing.Tests
+{
+	public class XmlDictionaryTests
+	{
+		private static T RoundTrip<T>(T dictionary, string expectedXml)
+		{
+			XmlSerializer serializer = new XmlSerializer(typeof(T));
+			StringWriter writer = new StringWriter();
+			serializer.Serialize(writer, dictionary);
+			Assert.Contains(expectedXml, writer.ToString());
+			return (T)serializer.Deserialize(new StringReader(writer.ToString()));
+		}
+
+		[Fact]
+		public void RoundTripsInItsFourLayouts()
+		{
+			XmlDictionary<int, EnumValidationStatus> simple = new XmlDictionary<int, EnumValidationStatus>();
+			simple.Add(7, EnumValidationStatus.None);
+			simple.Add(8, EnumValidationStatus.None);
+			simple = RoundTrip(simple, "<Kvp key=\"7\" value=\"None\" />");
+			Assert.Equal(2, simple.Count);
+			Assert.Equal(EnumValidationStatus.None, simple[8]);
+
+			XmlDictionary<EnumValidationStatus, string> text = new XmlDictionary<EnumValidationStatus, string>();
+			text.Add(EnumValidationStatus.None, "a < b");
+			text = RoundTrip(text, "<Kvp key=\"None\">a &lt; b</Kvp>");
+			Assert.Equal("a < b", text[EnumValidationStatus.None]);
+
+			XmlDictionary<string, InstallIdentifier> nested = new XmlDictionary<string, InstallIdentifier>();
+			nested.Add("bios", new InstallIdentifier("BIOSVersion", "1.2"));
+			nested.Add("empty", new InstallIdentifier());
+			nested = RoundTrip(nested, "<Kvp key=\"bios\">");
+			Assert.Equal("1.2", nested["bios"].Value);
+			Assert.Null(nested["empty"].Name);
+
+			XmlDictionary<InstallIdentifier, int> objectKey = new XmlDictionary<InstallIdentifier, int>();
+			objectKey.Add(new InstallIdentifier("BIOSVersion", "1.2"), 3);
+			objectKey.Add(new InstallIdentifier("Disk", "9"), 4);
+			objectKey = RoundTrip(objectKey, "<Key>");
+			Assert.Equal(2, objectKey.Count);
+			foreach (InstallIdentifier key in objectKey.Keys)
+			{
+				Assert.Equal(key.Name == "Disk" ? 4 : 3, objectKey[key]);
+			}
+
+			Assert.Empty(RoundTrip(new XmlDictionary<string, string>(), "/>"));
+		}
+	}
+}
