@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -51,6 +52,28 @@ namespace CYVIVEX.Licensing.Tests
 			}
 
 			Assert.Empty(RoundTrip(new XmlDictionary<string, string>(), "/>"));
+		}
+
+		[Fact]
+		public void ReadsNumbersWrittenInAnotherCulture()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			try
+			{
+				XmlSerializer serializer = new XmlSerializer(typeof(XmlDictionary<decimal, decimal>));
+				XmlDictionary<decimal, decimal> numbers = new XmlDictionary<decimal, decimal>();
+				numbers.Add(1.5m, 2.25m);
+				StringWriter writer = new StringWriter();
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				serializer.Serialize(writer, numbers);
+				CultureInfo.CurrentCulture = new CultureInfo("en-US");
+				numbers = (XmlDictionary<decimal, decimal>)serializer.Deserialize(new StringReader(writer.ToString()));
+				Assert.Equal(2.25m, numbers[1.5m]);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }

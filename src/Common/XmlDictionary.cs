@@ -133,9 +133,9 @@ namespace CYVIVEX.Licensing.Common
 
 		private void CommonConstructor()
 		{
-			// The culture is captured at construction and used for parsing, so a reader in a
-			// different culture may misread numbers and dates written with ToString.
-			_cultureInfo = System.Threading.Thread.CurrentThread.CurrentCulture;
+			// Keys and values are written and parsed with the invariant culture, so a reader in
+			// a different culture reads the same numbers and dates.
+			_cultureInfo = CultureInfo.InvariantCulture;
 
 			bool keyIsSimple = false;
 			List<Type> interfaces = new List<Type>(typeof(K).GetInterfaces());
@@ -193,8 +193,8 @@ namespace CYVIVEX.Licensing.Common
 
 		private void WriteValueValue(XmlWriter writer, KeyValuePair<K, V> kvp)
 		{
-			writer.WriteAttributeString("key", kvp.Key.ToString());
-			writer.WriteAttributeString("value", kvp.Value.ToString());
+			writer.WriteAttributeString("key", Convert.ToString(kvp.Key, _cultureInfo));
+			writer.WriteAttributeString("value", Convert.ToString(kvp.Value, _cultureInfo));
 		}
 
 		private KeyValuePair<K, V> ReadValueValue(XmlReader reader)
@@ -229,8 +229,8 @@ namespace CYVIVEX.Licensing.Common
 
 		private void WriteValueString(XmlWriter writer, KeyValuePair<K, V> kvp)
 		{
-			writer.WriteAttributeString("key", kvp.Key.ToString());
-			writer.WriteString(kvp.Value.ToString());
+			writer.WriteAttributeString("key", Convert.ToString(kvp.Key, _cultureInfo));
+			writer.WriteString(Convert.ToString(kvp.Value, _cultureInfo));
 		}
 
 		private KeyValuePair<K, V> ReadValueString(XmlReader reader)
@@ -256,7 +256,7 @@ namespace CYVIVEX.Licensing.Common
 
 		private void WriteValueObject(XmlWriter writer, KeyValuePair<K, V> kvp)
 		{
-			writer.WriteAttributeString("key", kvp.Key.ToString());
+			writer.WriteAttributeString("key", Convert.ToString(kvp.Key, _cultureInfo));
 			_valueSerializer.Serialize(writer, kvp.Value);
 		}
 
