@@ -236,7 +236,6 @@ namespace CYVIVEX.Licensing.Common
 		private KeyValuePair<K, V> ReadValueString(XmlReader reader)
 		{
 			K key;
-			KeyValuePair<K, V> kvp;
 			string s;
 
 			s = reader.GetAttribute("key");
@@ -249,9 +248,7 @@ namespace CYVIVEX.Licensing.Common
 				key = (K)((IConvertible)s).ToType(typeof(K), _cultureInfo);
 			}
 
-			kvp = new KeyValuePair<K, V>(key, (V)(object)reader.ReadString());
-
-			return kvp;
+			return new KeyValuePair<K, V>(key, (V)(object)reader.ReadString());
 		}
 
 		private void WriteValueObject(XmlWriter writer, KeyValuePair<K, V> kvp)
@@ -264,7 +261,6 @@ namespace CYVIVEX.Licensing.Common
 		{
 			K key;
 			V obj;
-			KeyValuePair<K, V> kvp;
 			string s;
 
 			s = reader.GetAttribute("key");
@@ -282,9 +278,7 @@ namespace CYVIVEX.Licensing.Common
 
 			obj = (V)_valueSerializer.Deserialize(reader);
 
-			kvp = new KeyValuePair<K, V>(key, obj);
-
-			return kvp;
+			return new KeyValuePair<K, V>(key, obj);
 		}
 
 		private KeyValuePair<K, V> ReadObjectObject(XmlReader reader)
@@ -299,9 +293,7 @@ namespace CYVIVEX.Licensing.Common
 			V obj = (V)_valueSerializer.Deserialize(reader);
 			reader.ReadEndElement();
 
-			KeyValuePair<K, V> kvp = new KeyValuePair<K, V>(key, obj);
-
-			return kvp;
+			return new KeyValuePair<K, V>(key, obj);
 		}
 
 		private void WriteObjectObject(XmlWriter writer, KeyValuePair<K, V> kvp)
